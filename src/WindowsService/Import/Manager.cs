@@ -152,7 +152,7 @@ namespace SoldaRio.WindowsService.Import
             return new SaleMovementEdit
             {
                 MovementDate = DateTime.Parse($"{abastecimento.Data} {abastecimento.Hora}"),
-                UnitaryValue = decimal.Parse(abastecimento.TotalDinheiro),
+                UnitaryValue = decimal.Parse(abastecimento.PU),
                 Quantity = decimal.Parse(abastecimento.TotalLitros),
                 NozzleCodeAutomation = abastecimento.IDBico,
                 IdentifidId = abastecimento.IDIdentFID_1,

@@ -3,8 +3,7 @@ using System;
 namespace SoldaRio.WindowsService.Object
 {
     /// <summary>
-    /// Sale body posted to the salemovement endpoint. UnitaryValue and TotalValue both take the
-    /// money total.
+    /// Sale body posted to the salemovement endpoint.
     /// </summary>
     public class SaleMovementEdit
     {
