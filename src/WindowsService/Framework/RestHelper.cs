@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using System;
 using System.Net;
 using System.Net.Cache;
 using System.Net.Http;
@@ -22,7 +23,14 @@ namespace SoldaRio.WindowsService.Framework
             Client = new HttpClient(Handler);
 
             ServicePointManager.DefaultConnectionLimit = 15;
-            ServicePointManager.EnableDnsRoundRobin = true;
+            try
+            {
+                ServicePointManager.EnableDnsRoundRobin = true;
+            }
+            catch (NotImplementedException)
+            {
+                // Mono does not implement this setter; the other settings still apply.
+            }
             ServicePointManager.DnsRefreshTimeout = 0;
             HttpWebRequest.DefaultCachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
         }

@@ -42,7 +42,14 @@ namespace SoldaRio.WindowsService.Import
                     _eventLog = new EventLog { Source = "PPS - Importação" };
                     // Zero days with OverwriteAsNeeded lets new entries replace old ones when the
                     // log is full.
-                    _eventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+                    try
+                    {
+                        _eventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+                    }
+                    catch (NotSupportedException)
+                    {
+                        // Mono's event log has no overflow policy.
+                    }
                 }
 
                 return _eventLog;
