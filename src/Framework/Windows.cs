@@ -10,15 +10,17 @@ namespace SoldaRio.Framework
         /// </summary>
         public static void RegisterInStartup(bool isChecked, string AppName, string AppExePath)
         {
-            var registryKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
-            if (isChecked)
+            using (var registryKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true))
             {
-                registryKey?.SetValue(AppName, AppExePath);
-            }
-            else
-            {
-                if (IsRegisterInStartup(AppName))
-                    registryKey?.DeleteValue(AppName);
+                if (isChecked)
+                {
+                    registryKey?.SetValue(AppName, AppExePath);
+                }
+                else
+                {
+                    if (IsRegisterInStartup(AppName))
+                        registryKey?.DeleteValue(AppName);
+                }
             }
         }
 

@@ -104,17 +104,21 @@ namespace SoldaRio.Tests
         }
 
         [Fact]
-        public void ZeroFuelingIsNeitherPostedNorRemoved()
+        public void ZeroFuelingIsRemovedUnpostedAndTheNextIsPosted()
         {
             var api = StartApi(Settings.Default.ApiPassword);
             Manager.DoWork(null);
-            Connect("9;03;0;0;0;12345.678;2026-12-13;14:31:00;");
+            var controller = Connect("9;03;0;0;0;12345.678;2026-12-13;14:31:00;");
+            Send("12;03;50.00;10.000;5.000;12355.678;2026-12-13;14:32:00;");
 
             Manager.DoWork(null);
-
             Assert.Empty(api.Sales);
-            Assert.False(Removed());
+            Assert.Equal("REMOVE 9", controller.ReadLine());
             Assert.Contains("Abastecimento ignorado", LastLogEntry());
+
+            Manager.DoWork(null);
+            Assert.Single(api.Sales);
+            Assert.Equal("REMOVE 12", controller.ReadLine());
         }
 
         [Fact]

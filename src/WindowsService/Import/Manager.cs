@@ -109,9 +109,11 @@ namespace SoldaRio.WindowsService.Import
                         float.TryParse(_abastecimentos.PU, out float pu);
                         
                         // A fueling is skipped only when all three values are zero or below; it is
-                        // not removed, so it is read again next tick.
+                        // removed unposted, so it does not hold back the fuelings after it.
                         if (total <= 0 && litros <= 0 && pu <= 0)
                         {
+                            Automacao.RemoveSupplie(_abastecimentos.Registro);
+
                             EvtLog.WriteEntry(@"Abastecimento ignorado valor inferior a R$0,01", EventLogEntryType.Warning);
 
                             return;
