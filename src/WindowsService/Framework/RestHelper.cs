@@ -61,10 +61,8 @@ namespace SoldaRio.WindowsService.Framework
                 Handler.Proxy.Credentials = new NetworkCredential(userProxy, passProxy);
             }
 
-            var utf8 = Encoding.UTF8;
-
             // With isToken set, value is sent as its ToString() text instead of serialized JSON.
-            var bodyBytes = utf8.GetBytes(isToken ? value.ToString() : JsonConvert.SerializeObject(value));
+            var bodyBytes = Encoding.UTF8.GetBytes(isToken ? value.ToString() : JsonConvert.SerializeObject(value));
             var mediaJson = new MediaTypeWithQualityHeaderValue("application/json");
 
             // The client and its default headers are shared, so every call resets Accept.
@@ -85,10 +83,9 @@ namespace SoldaRio.WindowsService.Framework
 
             try
             {
-                var url = serveruri + service;
                 // .Result blocks the timer thread until the response arrives; HttpClient failures
                 // come wrapped in AggregateException.
-                using (var response = Client.PostAsync(url, req).Result)
+                using (var response = Client.PostAsync(serveruri + service, req).Result)
                 {
                     if (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Created)
                     {

@@ -140,9 +140,7 @@ namespace SoldaRio.WindowsService.Import
                     }
                     catch (AggregateException ex)
                     {
-                        var error = ex.FullMessage();
-
-                        EvtLog.WriteEntry(error, EventLogEntryType.Error);
+                        EvtLog.WriteEntry(ex.FullMessage(), EventLogEntryType.Error);
                     }
                     catch (Exception ex)
                     {
