@@ -14,7 +14,7 @@ namespace SoldaRio.WindowsService.Import
         {
             // The first tick fires immediately, then every ten seconds; ticks can overlap, which
             // is why DoWork locks.
-            _doServiceWork = new Timer(Manager.DoWork, null, TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(10));
+            _doServiceWork = new Timer(Manager.DoWork, null, TimeSpan.Zero, TimeSpan.FromSeconds(10));
             Manager.EvtLog.WriteEntry("Serviço inicializado com sucesso!");
         }
 
